@@ -137,5 +137,10 @@ namespace AlbeLia
             // Handle when your app resumes
         }
         public static CancellationTokenSource CancellationToken { get; internal set; }
+        /// <summary>
+        /// The backend that every call goes to: the environment variable API_URL, else the live
+        /// service.
+        /// </summary>
+        public static string ApiUrl => Environment.GetEnvironmentVariable("API_URL") ?? "https://mdbapi.example";
     }
 }

@@ -9,7 +9,6 @@ using AlbeLia.ViewModels;
 using AlbeLia.Models;
 using System.Threading;
 
-using PCLStorage;
 
 
 
@@ -47,7 +46,7 @@ namespace AlbeLia.Models
                                 var request = new StringContent("grant_type=password&username=user@example.com&password=PASSWORD_PLACEHOLDER", Encoding.UTF8, "application/x-www-form-urlencoded");
 
                                 var response = await client
-                                    .PostAsync("https://api.example" + "/Token", request)
+                                    .PostAsync(App.ApiUrl + "/Token", request)
                                     ;
 
                                 // App.token is overwritten with each response body, about once per

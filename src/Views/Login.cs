@@ -121,7 +121,7 @@ namespace AlbeLia.Views {
             using (var client = new System.Net.Http.HttpClient())
             {
                 var content = new System.Net.Http.StringContent("grant_type=password&username=user@mail.example&password=<password>", System.Text.Encoding.UTF8, "application/x-www-form-urlencoded");
-                var result = await client.PostAsync("http://service.example/Token", content);
+                var result = await client.PostAsync(App.ApiUrl + "/Token", content);
                 return Newtonsoft.Json.JsonConvert.DeserializeObject<AlbeLia.Models.Token>(result.Content.ReadAsStringAsync().Result);
             }
         }
@@ -132,7 +132,7 @@ namespace AlbeLia.Views {
             {
                 client.DefaultRequestHeaders.Add("Authorization", "bearer " + App.token.access_token);
                 client.DefaultRequestHeaders.Add("Accept", "application/json");
-                var result = await client.GetAsync("http://service.example/api/Login?u=" + Uri.EscapeDataString(this.username.Text ?? "") + "&p=" + Uri.EscapeDataString(this.password.Text ?? "") + "&latlon=" + App.position.Latitude.ToString() + "," + App.position.Longitude.ToString() + "&device=" + Xamarin.Forms.Device.RuntimePlatform);
+                var result = await client.GetAsync(App.ApiUrl + "/api/Login?u=" + Uri.EscapeDataString(this.username.Text ?? "") + "&p=" + Uri.EscapeDataString(this.password.Text ?? "") + "&latlon=" + App.position.Latitude.ToString() + "," + App.position.Longitude.ToString() + "&device=" + Xamarin.Forms.Device.RuntimePlatform);
                 if (result.IsSuccessStatusCode)
                 {
                     Xamarin.Forms.Application.Current.Properties["username"] = this.username.Text;

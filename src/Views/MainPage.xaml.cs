@@ -85,7 +85,7 @@ namespace AlbeLia.Views
 			using (var client = new HttpClient ())
 			{
 				var credentials = new StringContent ("grant_type=password&username=reader@example.com&password=YOUR_PASSWORD", Encoding.UTF8, "application/x-www-form-urlencoded");
-				HttpResponseMessage response = await client.PostAsync ("https://mdbapi.example/Token", credentials);
+				HttpResponseMessage response = await client.PostAsync (App.ApiUrl + "/Token", credentials);
 				// The body is deserialized whatever the status code, so App.token holds whatever
 				// the service returned.
 				App.token = JsonConvert.DeserializeObject<Token> (response.Content.ReadAsStringAsync ().Result);
@@ -108,7 +108,7 @@ namespace AlbeLia.Views
 				// Invariant culture keeps '.' as the decimal point, because ',' separates the
 				// pair, e.g. "51.5,-0.12". A null position throws here, and DoLogin catches it.
 				string latlon = position.Latitude.ToString (CultureInfo.InvariantCulture) + "," + position.Longitude.ToString (CultureInfo.InvariantCulture);
-				HttpResponseMessage response = await client.GetAsync ("https://mdbapi.example/api/login/newactivity?latlon=" + latlon + "&device=" + Device.RuntimePlatform);
+				HttpResponseMessage response = await client.GetAsync (App.ApiUrl + "/api/login/newactivity?latlon=" + latlon + "&device=" + Device.RuntimePlatform);
 				if (response.IsSuccessStatusCode)
 				{
 					App.IsLoggedIn = true;
@@ -134,7 +134,7 @@ namespace AlbeLia.Views
 			{
 				client.DefaultRequestHeaders.Add ("Authorization", "bearer " + App.token.access_token);
 				client.DefaultRequestHeaders.Add ("Accept", "application/json");
-				HttpResponseMessage response = await client.GetAsync ("https://mdbapi.example/api/Login/GetAudioFiles?dt_code=" + dateCode);
+				HttpResponseMessage response = await client.GetAsync (App.ApiUrl + "/api/Login/GetAudioFiles?dt_code=" + dateCode);
 				if (response.IsSuccessStatusCode)
 				{
 					List<AudioFile> audioFiles = JsonConvert.DeserializeObject<List<AudioFile>> (await response.Content.ReadAsStringAsync ());
