@@ -65,7 +65,7 @@ namespace AlbeLia.Views
 		}
 
 		/// <summary>
-		/// Any failure is swallowed, so IsBusy stays true when GetToken throws.
+		/// Any failure is swallowed, and IsBusy is cleared then too.
 		/// </summary>
 		private async void DoLogin (Position position)
 		{
@@ -77,6 +77,7 @@ namespace AlbeLia.Views
 			}
 			catch (Exception)
 			{
+				IsBusy = false;
 			}
 		}
 

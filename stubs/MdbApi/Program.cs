@@ -1,13 +1,20 @@
 // Stand-in for the app's backend, which can't be had here: a plain sign-in, an activity log and
 // readings made from the date code. Start it with --urls http://127.0.0.1:PORT.
+using System.Collections.Concurrent;
 using System.Text.RegularExpressions;
 
 MdbApi.Backend.Start(args).WaitForShutdown();
 
 namespace MdbApi
 {
+    public record Activity(string User, string LatLon, string Device, DateTime Time);
+
     public static class Backend
     {
+        static readonly ConcurrentDictionary<string, string> users = new();
+
+        public static readonly ConcurrentQueue<Activity> Activities = new();
+
         public static WebApplication Start(string[] args)
         {
             var app = WebApplication.CreateBuilder(args).Build();
@@ -29,11 +36,39 @@ namespace MdbApi
                 });
             });
 
+            app.MapPost("/Token", async (HttpRequest request) =>
+            {
+                var form = request.HasFormContentType ? await request.ReadFormAsync() : null;
+                string? username = form?["username"], password = form?["password"];
+                if ((string?)form?["grant_type"] != "password" || string.IsNullOrEmpty(username) || string.IsNullOrEmpty(password))
+                    return Results.BadRequest(new { error = "invalid_grant" });
+                string token = Guid.NewGuid().ToString("N");
+                users[token] = username;
+                return Results.Json(new { access_token = token, token_type = "bearer", expires_in = 1209599 });
+            });
+
+            app.MapGet("/api/login/newactivity", (HttpRequest request, string? latlon, string? device) =>
+            {
+                if (UserOf(request) is not string user)
+                    return Results.Unauthorized();
+                var activity = new Activity(user, latlon ?? "", device ?? "", DateTime.UtcNow);
+                Activities.Enqueue(activity);
+                Console.WriteLine("activity: " + activity);
+                return Results.Json(new { });
+            });
+
             app.Start();
             return app;
         }
 
         static bool IsDateCode(string? code) =>
             code != null && Regex.IsMatch(code, "^D(0[1-9]|1[0-2])(0[1-9]|[12][0-9]|3[01])$");
+
+        static string? UserOf(HttpRequest request)
+        {
+            string[] header = request.Headers.Authorization.ToString().Split(' ', 2);
+            return header.Length == 2 && header[0].Equals("bearer", StringComparison.OrdinalIgnoreCase)
+                && users.TryGetValue(header[1], out var user) ? user : null;
+        }
     }
 }
