@@ -132,7 +132,7 @@ namespace AlbeLia.Views {
             {
                 client.DefaultRequestHeaders.Add("Authorization", "bearer " + App.token.access_token);
                 client.DefaultRequestHeaders.Add("Accept", "application/json");
-                var result = await client.GetAsync(App.ApiUrl + "/api/Login?u=" + Uri.EscapeDataString(this.username.Text ?? "") + "&p=" + Uri.EscapeDataString(this.password.Text ?? "") + "&latlon=" + App.position.Latitude.ToString() + "," + App.position.Longitude.ToString() + "&device=" + Xamarin.Forms.Device.RuntimePlatform);
+                var result = await client.GetAsync(App.ApiUrl + "/api/Login?u=" + Uri.EscapeDataString(this.username.Text ?? "") + "&p=" + Uri.EscapeDataString(this.password.Text ?? "") + "&latlon=" + App.position.Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + App.position.Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture) + "&device=" + Xamarin.Forms.Device.RuntimePlatform);
                 if (result.IsSuccessStatusCode)
                 {
                     Xamarin.Forms.Application.Current.Properties["username"] = this.username.Text;

@@ -1,6 +1,8 @@
-// Stand-in for the app's backend, which can't be had here: a plain sign-in, an activity log and
-// readings made from the date code. Start it with --urls http://127.0.0.1:PORT.
+// Stand-in for the app's backend, which can't be had here: a plain sign-in, an activity log, the
+// accounts in accounts.json and readings made from the date code. Start it with
+// --urls http://127.0.0.1:PORT.
 using System.Collections.Concurrent;
+using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 
 MdbApi.Backend.Start(args).WaitForShutdown();
@@ -12,6 +14,8 @@ namespace MdbApi
     public static class Backend
     {
         static readonly ConcurrentDictionary<string, string> users = new();
+
+        static readonly JsonNode accounts = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "accounts.json")))!;
 
         public static readonly ConcurrentQueue<Activity> Activities = new();
 
@@ -54,7 +58,15 @@ namespace MdbApi
                 var activity = new Activity(user, latlon ?? "", device ?? "", DateTime.UtcNow);
                 Activities.Enqueue(activity);
                 Console.WriteLine("activity: " + activity);
-                return Results.Json(new { });
+                return Results.Text(accounts[user]?["profile"]?.ToJsonString() ?? "{}", "application/json");
+            });
+
+            app.MapGet("/api/Login", (HttpRequest request, string? u, string? p) =>
+            {
+                var account = u == null ? null : accounts[u];
+                if (UserOf(request) == null || account == null || (string?)account["password"] != p)
+                    return Results.Unauthorized();
+                return Results.Text(account["profile"]!.ToJsonString(), "application/json");
             });
 
             app.Start();
