@@ -21,7 +21,9 @@ namespace MdbApi
 
         public static WebApplication Start(string[] args)
         {
-            var app = WebApplication.CreateBuilder(args).Build();
+            var builder = WebApplication.CreateBuilder(args);
+            builder.Logging.SetMinimumLevel(LogLevel.Warning);
+            var app = builder.Build();
 
             app.MapGet("/api/Login/GetPassages", (string? dt_code) =>
             {
