@@ -1,5 +1,5 @@
 // Stand-in for the app's backend, which can't be had here: a plain sign-in, an activity log, the
-// accounts in accounts.json and readings made from the date code. Start it with
+// accounts in accounts.json, and readings and recordings made from the date code. Start it with
 // --urls http://127.0.0.1:PORT.
 using System.Collections.Concurrent;
 using System.Text.Json.Nodes;
@@ -40,6 +40,16 @@ namespace MdbApi
                     passage2 = "<p>" + names[1] + " (" + dt_code + ", reading 2)</p>",
                     passage3 = "<p>" + names[2] + " (" + dt_code + ", reading 3)</p>",
                 });
+            });
+
+            app.MapGet("/api/Login/GetAudioFiles", (HttpRequest request, string? dt_code) =>
+            {
+                if (UserOf(request) == null)
+                    return Results.Unauthorized();
+                if (!IsDateCode(dt_code))
+                    return Results.BadRequest();
+                return Results.Json(Enumerable.Range(1, 3).Select(reading =>
+                    new { dt_code, filedata = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(dt_code + " reading " + reading)) }));
             });
 
             app.MapPost("/Token", async (HttpRequest request) =>
