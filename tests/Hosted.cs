@@ -33,12 +33,11 @@ namespace AlbeLia.Tests
     [Collection("app")]
     public abstract class Hosted : IDisposable
     {
-        protected readonly string PropertiesFile = Path.GetTempFileName();
+        protected readonly string PropertiesFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".json");
         protected ConsoleHost Host;
 
         protected ConsoleHost Start(string position = "51.5,-0.12")
         {
-            File.Delete(PropertiesFile);
             Environment.SetEnvironmentVariable("GEOLOCATOR_POSITION", position);
             Host = new ConsoleHost(PropertiesFile);
             Host.Start();

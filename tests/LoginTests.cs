@@ -42,6 +42,18 @@ namespace AlbeLia.Tests
         }
 
         [Fact]
+        public void SavedProfileSurvivesARestart()
+        {
+            LogOutThenLogIn("ruth@example.com", "gleaning");
+            Host.Sleep();
+            Start();
+            WaitFor(page => !page.Contains("(busy)"));
+            Host.Input("Account");
+
+            Assert.Contains("Username\nruth@example.com\nFirst Name\nRuth\n", Host.Draw());
+        }
+
+        [Fact]
         public void WrongPasswordLeavesTheUserSignedOutWithNothingSaved()
         {
             LogOutThenLogIn("ruth@example.com", "wrong");
