@@ -39,5 +39,31 @@ namespace AlbeLia.Tests
             Assert.NotEqual(first, App.token.access_token);
             Assert.Same(refresh, await Task.WhenAny(refresh, Task.Delay(3000)));
         }
+
+        [Fact]
+        public async Task RefreshObservesTheFailuresOfAnUnreachableBackend()
+        {
+            int unobserved = 0;
+            EventHandler<UnobservedTaskExceptionEventArgs> count = (sender, e) => Interlocked.Increment(ref unobserved);
+            string api = Environment.GetEnvironmentVariable("API_URL");
+            Environment.SetEnvironmentVariable("API_URL", "http://127.0.0.1:1");
+            TaskScheduler.UnobservedTaskException += count;
+            try
+            {
+                Task refresh = Authentication.Refresh();
+                await Task.Delay(2500);
+                App.CancellationToken.Cancel();
+                await refresh;
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+            }
+            finally
+            {
+                TaskScheduler.UnobservedTaskException -= count;
+                Environment.SetEnvironmentVariable("API_URL", api);
+            }
+
+            Assert.Equal(0, unobserved);
+        }
     }
 }

@@ -55,7 +55,7 @@ namespace AlbeLia.Models
 
                             }
                         }
-                    });
+                    }).Unwrap();
 
                 }
                 catch (Exception)
