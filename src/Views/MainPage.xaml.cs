@@ -27,7 +27,7 @@ namespace AlbeLia.Views
 			// daynight_Clicked only recognises "day" and "night", so every start begins in day
 			// mode to match the night.png icon.
 			Application.Current.Properties["darkmode"] = "day";
-			Position position = GetLocation ();
+			Task<Position> position = GetLocation ();
 			// Application.Current.Properties must already hold n1, n2 and n3 as strings, or the
 			// indexer throws.
 			page1.Title = (string)Application.Current.Properties["n1"];
@@ -43,7 +43,7 @@ namespace AlbeLia.Views
 			DoLogin (position);
 		}
 
-		private Position GetLocation ()
+		private Task<Position> GetLocation ()
 		{
 			return GetCurrentPosition ();
 		}
@@ -67,12 +67,12 @@ namespace AlbeLia.Views
 		/// <summary>
 		/// Any failure is swallowed, and IsBusy is cleared then too.
 		/// </summary>
-		private async void DoLogin (Position position)
+		private async void DoLogin (Task<Position> position)
 		{
 			try
 			{
 				IsBusy = true;
-				await GetToken (position);
+				await GetToken (await position);
 				IsBusy = false;
 			}
 			catch (Exception)
@@ -152,18 +152,18 @@ namespace AlbeLia.Views
 		}
 
 		/// <summary>
-		/// Blocks the caller while it waits. It prefers the last known fix and only then asks for a
-		/// new one with a 20 second timeout. It returns null when location is unavailable or on any
-		/// exception.
+		/// Awaits the fix without blocking the caller. It prefers the last known fix and only then
+		/// asks for a new one with a 20 second timeout. It returns null when location is unavailable
+		/// or on any exception.
 		/// </summary>
-		public static Position GetCurrentPosition ()
+		public static async Task<Position> GetCurrentPosition ()
 		{
 			Position position = null;
 			try
 			{
 				IGeolocator locator = CrossGeolocator.Current;
 				locator.DesiredAccuracy = 50;
-				position = locator.GetLastKnownLocationAsync ().Result;
+				position = await locator.GetLastKnownLocationAsync ();
 				if (position != null)
 				{
 					return position;
@@ -172,7 +172,7 @@ namespace AlbeLia.Views
 				{
 					return null;
 				}
-				position = locator.GetPositionAsync (TimeSpan.FromSeconds (20), null, true).Result;
+				position = await locator.GetPositionAsync (TimeSpan.FromSeconds (20), null, true);
 			}
 			catch (Exception)
 			{
