@@ -82,8 +82,8 @@ namespace AlbeLia
                 App.src3.Html = "<html><body style='background-color:#fff;color:#000'>" + (string)Application.Current.Properties["p3"] + "</body></html>";
             }
 
-            // Sign-in state is reset on each construction. A saved username and password do not by
-            // themselves mark the user as signed in.
+            // Sign-in state is reset on each construction. A saved username does not by itself mark
+            // the user as signed in.
             App.IsLoggedIn = false;
             if (!Application.Current.Properties.ContainsKey("username"))
                 Application.Current.Properties["username"] = "";

@@ -35,6 +35,7 @@ namespace AlbeLia.Tests
             Assert.True(App.IsLoggedIn);
             Assert.Equal("Ruth", Saved()["firstname"]);
             Assert.Equal("ruth@example.com", Saved()["username"]);
+            Assert.Equal("", Saved()["password"]);
             Host.Input("Account");
             Assert.Contains("Username\nruth@example.com\nFirst Name\nRuth\nLast Name\nMoab\nCity\nBethlehem\nState\nJudah\n"
                 + "Email\nruth@example.com\nCompleted\n5\nTotal Days\n2131\nTotal Years\n5\nFirst Began\n2019-01-01\n"

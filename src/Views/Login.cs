@@ -136,7 +136,8 @@ namespace AlbeLia.Views {
                 if (result.IsSuccessStatusCode)
                 {
                     Xamarin.Forms.Application.Current.Properties["username"] = this.username.Text;
-                    Xamarin.Forms.Application.Current.Properties["password"] = this.password.Text;
+                    // The password is not kept on the device.
+                    Xamarin.Forms.Application.Current.Properties["password"] = "";
                     await Xamarin.Forms.Application.Current.SavePropertiesAsync();
                     App.IsLoggedIn = true;
                     App.AccountIcon = "loggedIn.png";
