@@ -69,6 +69,21 @@ namespace AlbeLia.Tests
         }
 
         [Fact]
+        public void LoginWithNoFixStaysOnTheLoginPageNotBusy()
+        {
+            Start(position: null);
+            WaitFor(page => !page.Contains("(busy)"));
+            Host.Input("Account");
+            Host.Input("Username=ruth@example.com");
+            Host.Input("Password=gleaning");
+            Host.Input("Login");
+            WaitFor(page => !page.Contains("(busy)"));
+
+            Assert.False(App.IsLoggedIn);
+            Assert.IsType<Views.Login>(Host.CurrentPage);
+        }
+
+        [Fact]
         public void LogoutClearsTheSavedLoginAndSignsOut()
         {
             LogOutThenLogIn("ruth@example.com", "gleaning");

@@ -86,29 +86,36 @@ namespace AlbeLia.Views {
         // Methods
         private async void btnLogin_Clicked(object sender, EventArgs e)
         {
-            this.IsBusy = true;
-            Models.Token t = await this.GetToken();
-            App.token = t;
-            Models.Profile p = await this.LoginUser();
-            if(p != null)
+            try
             {
-                Xamarin.Forms.Application.Current.Properties["firstname"] = p.firstname;
-                Xamarin.Forms.Application.Current.Properties["lastname"] = p.lastname;
-                Xamarin.Forms.Application.Current.Properties["email"] = p.email;
-                Xamarin.Forms.Application.Current.Properties["city"] = p.city;
-                Xamarin.Forms.Application.Current.Properties["state"] = p.state;
-                Xamarin.Forms.Application.Current.Properties["began"] = p.began;
-                Xamarin.Forms.Application.Current.Properties["completed"] = p.completed;
-                Xamarin.Forms.Application.Current.Properties["dt_created"] = p.dt_created;
-                Xamarin.Forms.Application.Current.Properties["dt_last_login"] = p.dt_last_login;
-                Xamarin.Forms.Application.Current.Properties["last_read"] = p.last_read;
-                Xamarin.Forms.Application.Current.Properties["longestRun"] = p.longest_run;
-                Xamarin.Forms.Application.Current.Properties["totalDays"] = p.total_days;
-                Xamarin.Forms.Application.Current.Properties["totalYears"] = p.total_years;
-                await Xamarin.Forms.Application.Current.SavePropertiesAsync();
+                this.IsBusy = true;
+                Models.Token t = await this.GetToken();
+                App.token = t;
+                Models.Profile p = await this.LoginUser();
+                if(p != null)
+                {
+                    Xamarin.Forms.Application.Current.Properties["firstname"] = p.firstname;
+                    Xamarin.Forms.Application.Current.Properties["lastname"] = p.lastname;
+                    Xamarin.Forms.Application.Current.Properties["email"] = p.email;
+                    Xamarin.Forms.Application.Current.Properties["city"] = p.city;
+                    Xamarin.Forms.Application.Current.Properties["state"] = p.state;
+                    Xamarin.Forms.Application.Current.Properties["began"] = p.began;
+                    Xamarin.Forms.Application.Current.Properties["completed"] = p.completed;
+                    Xamarin.Forms.Application.Current.Properties["dt_created"] = p.dt_created;
+                    Xamarin.Forms.Application.Current.Properties["dt_last_login"] = p.dt_last_login;
+                    Xamarin.Forms.Application.Current.Properties["last_read"] = p.last_read;
+                    Xamarin.Forms.Application.Current.Properties["longestRun"] = p.longest_run;
+                    Xamarin.Forms.Application.Current.Properties["totalDays"] = p.total_days;
+                    Xamarin.Forms.Application.Current.Properties["totalYears"] = p.total_years;
+                    await Xamarin.Forms.Application.Current.SavePropertiesAsync();
+                }
+                this.IsBusy = false;
+                await Navigation.PopAsync();
             }
-            this.IsBusy = false;
-            await Navigation.PopAsync();
+            catch (Exception)
+            {
+                this.IsBusy = false;
+            }
         }
 
         private async void btnCancel_Clicked(object sender, EventArgs e)
