@@ -4,8 +4,8 @@ using System.Threading.Tasks;
 namespace AlbeLia.Views {
     
     
-    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-    public partial class Login : global::Xamarin.Forms.ContentPage {
+    [Xamarin.Forms.Xaml.XamlCompilation(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
+    public partial class Login : Xamarin.Forms.ContentPage {
         
         public string user;
         
@@ -39,8 +39,7 @@ namespace AlbeLia.Views {
 
         private async void GetLocation()
         {
-            Plugin.Geolocator.Abstractions.Position pos = await GetCurrentPosition();
-            App.position = pos;
+            App.position = await GetCurrentPosition();
         }
 
         /// <summary>
@@ -60,7 +59,7 @@ namespace AlbeLia.Views {
 
                 if (position != null)
                 {
-                    //got a cahched position, so let's use it.
+                    //got a cached position, so let's use it.
                     return position;
                 }
 
@@ -77,20 +76,15 @@ namespace AlbeLia.Views {
             {
             }
 
-            if (position == null)
-                return null;
-
             return position;
         }
 
-        // Methods
         private async void btnLogin_Clicked(object sender, EventArgs e)
         {
             try
             {
                 this.IsBusy = true;
-                Models.Token t = await this.GetToken();
-                App.token = t;
+                App.token = await this.GetToken();
                 Models.Profile p = await this.LoginUser();
                 if(p != null)
                 {
