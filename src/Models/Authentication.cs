@@ -45,9 +45,7 @@ namespace AlbeLia.Models
                             {
                                 var request = new StringContent("grant_type=password&username=user@example.com&password=PASSWORD_PLACEHOLDER", Encoding.UTF8, "application/x-www-form-urlencoded");
 
-                                var response = await client
-                                    .PostAsync(App.ApiUrl + "/Token", request)
-                                    ;
+                                var response = await client.PostAsync(App.ApiUrl + "/Token", request);
 
                                 // App.token is overwritten with each response body, about once per
                                 // second.
