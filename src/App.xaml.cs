@@ -71,15 +71,15 @@ namespace AlbeLia
             {
                 // The stored passage is inserted as raw markup, so any tags it contains are
                 // rendered, not shown as text.
-                App.src1.Html = "<html><body style='background-color:#000;color:#fff'>" + (string)Application.Current.Properties["p1"] + "</body></html>";
-                App.src2.Html = "<html><body style='background-color:#000;color:#fff'>" + (string)Application.Current.Properties["p2"] + "</body></html>";
-                App.src3.Html = "<html><body style='background-color:#000;color:#fff'>" + (string)Application.Current.Properties["p3"] + "</body></html>";
+                App.src1.Html = "<html><body style='background-color:#000;color:#fff'>" + Application.Current.Properties["p1"] + "</body></html>";
+                App.src2.Html = "<html><body style='background-color:#000;color:#fff'>" + Application.Current.Properties["p2"] + "</body></html>";
+                App.src3.Html = "<html><body style='background-color:#000;color:#fff'>" + Application.Current.Properties["p3"] + "</body></html>";
             }
             else
             {
-                App.src1.Html = "<html><body style='background-color:#fff;color:#000'>" + (string)Application.Current.Properties["p1"] + "</body></html>";
-                App.src2.Html = "<html><body style='background-color:#fff;color:#000'>" + (string)Application.Current.Properties["p2"] + "</body></html>";
-                App.src3.Html = "<html><body style='background-color:#fff;color:#000'>" + (string)Application.Current.Properties["p3"] + "</body></html>";
+                App.src1.Html = "<html><body style='background-color:#fff;color:#000'>" + Application.Current.Properties["p1"] + "</body></html>";
+                App.src2.Html = "<html><body style='background-color:#fff;color:#000'>" + Application.Current.Properties["p2"] + "</body></html>";
+                App.src3.Html = "<html><body style='background-color:#fff;color:#000'>" + Application.Current.Properties["p3"] + "</body></html>";
             }
 
             // Sign-in state is reset on each construction. A saved username does not by itself mark

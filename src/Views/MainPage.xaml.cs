@@ -54,7 +54,7 @@ namespace AlbeLia.Views
 			var properties = Application.Current.Properties;
 			var message = new ShareMessage
 			{
-				Text = "I'm reading " + (string)properties["n1"] + ", " + (string)properties["n2"] + " & " + (string)properties["n3"] + " with My Daily Bread. https://mdbapp.example"
+				Text = "I'm reading " + properties["n1"] + ", " + properties["n2"] + " & " + properties["n3"] + " with My Daily Bread. https://mdbapp.example"
 			};
 			await sharer.Share (message, null);
 		}
@@ -192,17 +192,17 @@ namespace AlbeLia.Views
 			{
 				properties["darkmode"] = "night";
 				daynight.IconImageSource = ImageSource.FromFile ("day.png");
-				App.src1.Html = "<html><body style='background-color:#121212;color:#FFF;opacity:.6;'>" + (string)properties["p1"] + "</body></html>";
-				App.src2.Html = "<html><body style='background-color:#121212;color:#FFF;opacity:.6;'>" + (string)properties["p2"] + "</body></html>";
-				App.src3.Html = "<html><body style='background-color:#121212;color:#FFF;opacity:.6;'>" + (string)properties["p3"] + "</body></html>";
+				App.src1.Html = "<html><body style='background-color:#121212;color:#FFF;opacity:.6;'>" + properties["p1"] + "</body></html>";
+				App.src2.Html = "<html><body style='background-color:#121212;color:#FFF;opacity:.6;'>" + properties["p2"] + "</body></html>";
+				App.src3.Html = "<html><body style='background-color:#121212;color:#FFF;opacity:.6;'>" + properties["p3"] + "</body></html>";
 			}
 			else if (mode == "night")
 			{
 				properties["darkmode"] = "day";
 				daynight.IconImageSource = ImageSource.FromFile ("night.png");
-				App.src1.Html = "<html><body style='background-color:#fff;color:#000'>" + (string)properties["p1"] + "</body></html>";
-				App.src2.Html = "<html><body style='background-color:#fff;color:#000'>" + (string)properties["p2"] + "</body></html>";
-				App.src3.Html = "<html><body style='background-color:#fff;color:#000'>" + (string)properties["p3"] + "</body></html>";
+				App.src1.Html = "<html><body style='background-color:#fff;color:#000'>" + properties["p1"] + "</body></html>";
+				App.src2.Html = "<html><body style='background-color:#fff;color:#000'>" + properties["p2"] + "</body></html>";
+				App.src3.Html = "<html><body style='background-color:#fff;color:#000'>" + properties["p3"] + "</body></html>";
 			}
 		}
 	}
